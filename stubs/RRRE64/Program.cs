@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.IO.MemoryMappedFiles;
+using System.Reflection;
 using System.Runtime.InteropServices;
 
 namespace RRRE64
@@ -23,7 +24,7 @@ namespace RRRE64
                     foreach (string sPair in sLine.Split(' ', StringSplitOptions.RemoveEmptyEntries))
                     {
                         string[] parts = sPair.Split('=');
-                        var field = typeof(R3E.R3EShared).GetField(parts[0]);
+                        FieldInfo field = typeof(R3E.R3EShared).GetField(parts[0]);
                         field.SetValue(shared, Convert.ChangeType(parts[1], field.FieldType, CultureInfo.InvariantCulture));
                     }
                     R3E.R3EShared data = (R3E.R3EShared)shared;
