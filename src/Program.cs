@@ -134,9 +134,9 @@ namespace R3ERecorder
                         // catch treat it as one failed pass.
                         throw;
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        Log("ERROR: " + ex.Message);
                     }
 
                 }
