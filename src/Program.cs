@@ -149,15 +149,15 @@ namespace R3ERecorder
             bMainThreadRunning = false;
         }
 
-        private void Log(string v)
+        private void Log(string message)
         {
             // Writes only when the message differs from the previous one, so a status repeated
             // every poll (for example "Game in menu" every 2000 ms) appears once until another
             // message replaces it.
-            if (v != sLastString)
+            if (message != sLastString)
             {
-                sLastString = v;
-                Console.WriteLine($"{DateTime.Now.ToLongTimeString()}:  {v}");
+                sLastString = message;
+                Console.WriteLine($"{DateTime.Now.ToLongTimeString()}:  {message}");
             }
         }
     }
